@@ -1,0 +1,6 @@
+namespace Landezo.WirelessHART_Ethernet_Common.DataModel
+{
+    public class Person1
+    {
+    }
+}
