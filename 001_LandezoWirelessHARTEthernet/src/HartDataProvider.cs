@@ -86,7 +86,7 @@ namespace Landezo.WirelessHART_Ethernet
         {
             if (Comm == null)
             {
-                value = new ValueQt(null, OPCQuality.QualityBad, DateTime.UtcNow);
+                value = new ValueQt(null, OPCQuality.Bad, DateTime.UtcNow);
 
                 return -2147467259;
             }

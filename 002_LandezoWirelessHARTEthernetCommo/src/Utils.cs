@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Xml;
 using Landezo.WirelessHART_Ethernet_Common.Configuration;
@@ -89,6 +90,46 @@ namespace Landezo.WirelessHART_Ethernet_Common
                 EH.OpcDa.Common.Logging.Log.ErrorEx("Utils", ex, ex.StackTrace);
 
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Copies the embedded resource resourcePath.fileName to destinationPath, unless that file
+        /// exists and overwrite is false. A failure goes to errorHandler, or to the log without one.
+        /// </summary>
+        public static void CopyResourceFile(Assembly assembly, string resourcePath, string fileName, string destinationPath,
+            bool overwrite, Action<Exception> errorHandler)
+        {
+            try
+            {
+                if (!overwrite && File.Exists(destinationPath))
+                {
+                    return;
+                }
+
+                using (var resource = assembly.GetManifestResourceStream(resourcePath + "." + fileName))
+                {
+                    if (resource == null)
+                    {
+                        throw new FileNotFoundException("Embedded resource not found.", resourcePath + "." + fileName);
+                    }
+
+                    using (var file = new FileStream(destinationPath, FileMode.Create))
+                    {
+                        resource.CopyTo(file);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (errorHandler != null)
+                {
+                    errorHandler(ex);
+                }
+                else
+                {
+                    EH.OpcDa.Common.Logging.Log.ErrorEx("Utils", ex, ex.Message);
+                }
             }
         }
 

@@ -7,14 +7,12 @@ using System.IO;
 using System.Reflection;
 using Landezo.WirelessHART_Ethernet_Common.Configuration.Descriptions;
 using Landezo.WirelessHART_Ethernet_Common.Configuration.Gateway;
-using Landezo.WirelessHART_Ethernet_Common.Configuration.Gateway.ConfigElement;
 using Landezo.WirelessHART_Ethernet_Common.Configuration.OpcElemens;
 using Landezo.WirelessHART_Ethernet_Common.Communication.BO;
 using Landezo.WirelessHART_Ethernet_Common.Enumerations;
 using EH.Opc.Toolbox.Serialization;
 using EH.OpcDa.Common.DataTypes;
 using EH.OpcDa.Common.Logging;
-using EH.OpcDa.Common.Utils;
 
 #endregion
 
@@ -115,7 +113,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
         /// <value>
         /// The devices.
         /// </value>
-        internal ObservableCollection<Element> Devices { get; set; }
+        internal ObservableCollection<Device> Devices { get; set; }
 
         /// <summary>
         /// Gets or sets the comm business logic.
@@ -334,7 +332,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
                 }
                 CurrentConfigurationFileFolder = configFilePath;
 
-                Devices = new ObservableCollection<Element>();
+                Devices = new ObservableCollection<Device>();
                 // The ini file must be copied before LoadDescriptions reads it.
                 CopyDefaultPluginData();
 
@@ -374,7 +372,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
         public void Load()
         {
             // Without a try/finally, a failed load leaves the previous Gateway in place.
-            Devices = new ObservableCollection<Element>();
+            Devices = new ObservableCollection<Device>();
 
             CurrentConfigurationFile = DefaultGatwayConfigurationFile;
             CurrentConfigurationFileFolder = DefaultPluginDataPath;
@@ -429,8 +427,8 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
                 // A missing file and any other read error are reported under different message
                 // ids.
                 EventViewer.EventViewer.SendMessage(ex is FileNotFoundException
-                    ? WindowsMessageIds.GetGatwayConfigError
-                    : WindowsMessageIds.ErrorGatewayConfigFileLoad);
+                    ? WindowsMessageIds.MissingConfiguration
+                    : WindowsMessageIds.CorruptedConfiguration);
                 throw ex;
             }
         }
@@ -451,8 +449,8 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
                 Log.Error(this, ex.Message);
                 Log.Error(this, ex.StackTrace);
                 EventViewer.EventViewer.SendMessage(ex is FileNotFoundException
-                    ? WindowsMessageIds.GetGatwayConfigError
-                    : WindowsMessageIds.ErrorGatewayConfigFileLoad);
+                    ? WindowsMessageIds.MissingConfiguration
+                    : WindowsMessageIds.CorruptedConfiguration);
             }
             
         }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Landezo.WirelessHART_Ethernet_Common.Configuration.Gateway;
 using Landezo.WirelessHART_Ethernet_Common.EventViewer;
 using EH.Hart.Communication.Protocol.Data;
-using EH.Hart.Communication.Protocol.Enumerations;
 using EH.OpcDa.Common.Logging;
 
 namespace Landezo.WirelessHART_Ethernet_Common.Data

@@ -12,7 +12,6 @@ using EH.Hart.Communication.Protocol.Requests;
 using EH.Hart.Communication.Protocol.Responses;
 using EH.Hart.Communication.Resource;
 using EH.Hart.Communication.Udp;
-using EH.Opc.Toolbox.DA.Hive;
 using Landezo.WirelessHART_Ethernet_Common.Configuration;
 using Landezo.WirelessHART_Ethernet_Common.Data;
 using System.Collections.Generic;

@@ -70,12 +70,12 @@ namespace Landezo.WirelessHART_Ethernet_Common.Communication.BO.StateMachines
         {
             try
             {
-                // Masked difference tolerates the TickCount wrap. LastRequestTime is not updated
-                // here, so once the first interval has passed every later call steps again.
+                // Masked difference tolerates the TickCount wrap; one step per Frequency ms.
                 int deltaT = (Environment.TickCount - LastRequestTime) & Int32.MaxValue;
 
                 if (deltaT > Frequency)
                 {
+                    LastRequestTime = Environment.TickCount & Int32.MaxValue;
                     Device device = CommBusinessLogic.DeviceUnderBurstConfiguration;
 
                     if (BurstConfigurationComponent.CurrentState == States.Active)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EH.Hart.Communication.Protocol;
 using EH.Hart.Communication.Protocol.Data;
-using EH.Hart.Communication.Protocol.Enumerations;
 using EH.OpcDa.Common.Logging;
 using Landezo.WirelessHART_Ethernet_Common.Data;
 

@@ -156,8 +156,8 @@ namespace Landezo.WirelessHART_Ethernet_Common.Communication.BO.StateMachines
             {
                 Log.Debug(this, "TaskIdentifyGateway: response command 74 timeout.");
             }
-            // The response data is read even when the request fails or reports an error.
-            var data = response74.ResponseData;
+            // Without an answer there is no data to read.
+            var data = response74 != null ? response74.ResponseData : null;
             if (data != null && data.Count >= 6)
             {
                 // Byte 5 holds the maximum number of device list entries. One entry is not

@@ -1,6 +1,5 @@
 using System;
 using EH.Hart.Communication.Protocol.Data;
-using EH.Hart.Communication.Protocol.Enumerations;
 using EH.OpcDa.Common.DataTypes;
 using EH.OpcDa.Common.Logging;
 using Landezo.WirelessHART_Ethernet_Common.Data;
