@@ -58,7 +58,15 @@ namespace EH.Hart.Communication.Udp
         public ushort Send(byte messageId, IList<byte> body)
         {
             sequence++;
-            socket.Send(BuildMessage(0, messageId, 0, sequence, body));
+            try
+            {
+                socket.Send(BuildMessage(0, messageId, 0, sequence, body));
+            }
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionRefused)
+            {
+                // An earlier datagram found nobody at the port; this one is sent all the same.
+                socket.Send(BuildMessage(0, messageId, 0, sequence, body));
+            }
             return sequence;
         }
 

@@ -111,6 +111,7 @@ public class Simulator : IDisposable
             {
                 try { s.SendTo(HartIpChannel.BuildMessage(1, id, 0, sequence, answer), remote); }
                 catch (SocketException) { }
+                catch (ObjectDisposedException) { return; }
             }
         }
     }

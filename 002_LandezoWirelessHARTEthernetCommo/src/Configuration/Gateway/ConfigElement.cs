@@ -38,6 +38,14 @@ namespace Landezo.WirelessHART_Ethernet_Common.Configuration.Gateway
         [XmlArrayItem(typeof(ConfigFolder))]
         [XmlArrayItem(typeof(ConfigDevice))]
         public List<ConfigElement> Elements { get; set; }
+
+        /// <summary>
+        /// Folders and devices hold no elements, so none are written for them.
+        /// </summary>
+        public bool ShouldSerializeElements()
+        {
+            return Elements != null && Elements.Count > 0;
+        }
     }
 
     /// <summary>

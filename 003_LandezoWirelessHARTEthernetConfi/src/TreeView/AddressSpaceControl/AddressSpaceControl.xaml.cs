@@ -1,5 +1,4 @@
 using Landezo.WirelessHART_Ethernet_Configurator.TreeView.AddressSpaceControl.ViewModel;
-using Landezo.WirelessHART_Ethernet_Configurator.Util;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -21,6 +20,14 @@ namespace Landezo.WirelessHART_Ethernet_Configurator.TreeView.AddressSpaceContro
             // The Grid uses the same resource as its DataContext, so the handlers below and the
             // bindings share one view model instance.
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The view model declared as the named resource of the control.
+        /// </summary>
+        internal GatewaysViewModel GatewaysViewModel
+        {
+            get { return (GatewaysViewModel)Resources["GatewaysViewModel"]; }
         }
 
         /// <summary>

@@ -1,0 +1,24 @@
+// Stand-in for the outside Infralution.Localization.Wpf library: CultureManager switches the UI
+// culture of the application and tells its listeners.
+using System;
+using System.Globalization;
+using System.Threading;
+
+namespace Infralution.Localization.Wpf
+{
+    public static class CultureManager
+    {
+        public static event EventHandler UICultureChanged;
+
+        public static CultureInfo UICulture
+        {
+            get { return Thread.CurrentThread.CurrentUICulture; }
+            set
+            {
+                Thread.CurrentThread.CurrentUICulture = value;
+                CultureInfo.DefaultThreadCurrentUICulture = value;
+                UICultureChanged?.Invoke(null, EventArgs.Empty);
+            }
+        }
+    }
+}
