@@ -223,11 +223,14 @@ namespace Landezo.WirelessHART_Ethernet_Configurator
 
         /// <summary>
         /// A renamed element's tree id, and those of the elements below it, follow the new OPC name.
+        /// Showing another element raises OpcName too; only an edit has set OldTreeViewID.
         /// </summary>
         private void Rename()
         {
             var element = identification.ElementConfiguration;
             var oldId = identification.OldTreeViewID;
+            if (oldId == null) return;
+            identification.OldTreeViewID = null;
             var newId = element is ConfigGateway ? element.OpcName : ElementsHelper.ParentId(oldId) + "." + element.OpcName;
             ElementsHelper.ChangeTreeItemId(oldId, newId, Gateway.Elements.Concat(new ConfigElement[] { Gateway }));
             dataManager.GatewayConfiguration.Modify = true;

@@ -28,13 +28,18 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length == 0) continue;
+            // Item ids may hold spaces: read takes the rest of the line, write its last word as the value.
+            var parts = line.Trim().Split(' ', 2);
             if (parts[0] == "quit") break;
             if (parts[0] == "list")
             {
                 foreach (var e in elements) Console.WriteLine($"{e.ItemId} ({e.DataType.Name}, {e.AccessRights})");
                 continue;
+            }
+            if (parts[0] == "write" && parts.Length == 2 && parts[1].LastIndexOf(' ') > 0)
+            {
+                var split = parts[1].LastIndexOf(' ');
+                parts = new[] { "write", parts[1].Substring(0, split), parts[1].Substring(split + 1) };
             }
             if (parts.Length < 2 || !items.TryGetValue(parts[1], out var item) || (parts[0] == "write" && parts.Length < 3))
             {
@@ -50,7 +55,7 @@ public static class Program
             {
                 object converted;
                 try { converted = Convert(item.DataType.Name, parts[2]); }
-                catch (FormatException) { Console.WriteLine("the value does not fit the item's data type"); continue; }
+                catch (Exception e) when (e is FormatException || e is OverflowException) { Console.WriteLine("the value does not fit the item's data type"); continue; }
                 var result = dataProvider.Write(item.CommunicationNodeId, new ValueQt(converted, OPCQuality.Good, DateTime.UtcNow));
                 Console.WriteLine($"{item.ItemId} written: result 0x{result:X8}");
             }
