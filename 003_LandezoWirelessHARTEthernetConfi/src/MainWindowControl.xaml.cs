@@ -99,10 +99,11 @@ namespace Landezo.WirelessHART_Ethernet_Configurator
 
         /// <summary>
         /// Loads the file, or the default configuration of the data folder; a new configuration
-        /// when neither can be read.
+        /// when neither can be read, and then false and Save disabled.
         /// </summary>
-        private void Load(string path)
+        private bool Load(string path)
         {
+            var loaded = true;
             try
             {
                 if (string.IsNullOrEmpty(path)) dataManager.Load();
@@ -113,9 +114,11 @@ namespace Landezo.WirelessHART_Ethernet_Configurator
                 if (!string.IsNullOrEmpty(path)) MessageBox.Show(this, ex.Message, "Open");
                 dataManager.GatewayConfiguration = new GatewayConfiguration();
                 dataManager.NewGatewayConfiguration();
+                loaded = false;
             }
-            toolbar.MenuSaveIsEnabled = dataManager.CurrentConfigurationFileFolder != null;
+            toolbar.MenuSaveIsEnabled = loaded && dataManager.CurrentConfigurationFileFolder != null;
             Show(Gateway);
+            return loaded;
         }
 
         private void Remember(string path)
@@ -129,6 +132,7 @@ namespace Landezo.WirelessHART_Ethernet_Configurator
         private void New_Click(object sender, RoutedEventArgs e)
         {
             dataManager.NewGatewayConfiguration();
+            toolbar.MenuSaveIsEnabled = false;
             Show(Gateway);
         }
 
@@ -137,19 +141,29 @@ namespace Landezo.WirelessHART_Ethernet_Configurator
             var dialog = new OpenFileDialog { Filter = "Gateway configuration (*.xml)|*.xml" };
             if (dialog.ShowDialog(this) == true)
             {
-                Load(dialog.FileName);
-                Remember(dialog.FileName);
+                if (Load(dialog.FileName)) Remember(dialog.FileName);
             }
+        }
+
+        /// <summary>
+        /// A menu is its own focus scope: the text box still holding the window's focus has not yet
+        /// written its value (bound on LostFocus) when Save or Save As runs.
+        /// </summary>
+        private void CommitFocusedEdit()
+        {
+            (FocusManager.GetFocusedElement(this) as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)
         {
+            CommitFocusedEdit();
             dataManager.Save();
             Remember(dataManager.CurrentConfigurationFilePath);
         }
 
         private void SaveAs_Click(object sender, RoutedEventArgs e)
         {
+            CommitFocusedEdit();
             var dialog = new SaveFileDialog { Filter = "Gateway configuration (*.xml)|*.xml", FileName = dataManager.CurrentConfigurationFile };
             if (dialog.ShowDialog(this) == true)
             {
@@ -164,8 +178,7 @@ namespace Landezo.WirelessHART_Ethernet_Configurator
             var file = (e.OriginalSource as MenuItem)?.DataContext as LastOpenedFile;
             if (file != null)
             {
-                Load(file.Path);
-                Remember(file.Path);
+                if (Load(file.Path)) Remember(file.Path);
             }
         }
 
@@ -316,17 +329,16 @@ namespace Landezo.WirelessHART_Ethernet_Configurator
         }
 
         /// <summary>
-        /// Cut elements keep their counters; copies get free ones.
+        /// Cut elements keep their counters unless another element has taken one since; copies get
+        /// free ones.
         /// </summary>
         private void Paste_Click(object sender, RoutedEventArgs e)
         {
             var elements = clipboardIsCut ? clipboard : ElementsHelper.Clone(clipboard);
-            if (!clipboardIsCut)
+            var used = new HashSet<int>(Gateway.Elements.OfType<ConfigDevice>().Select(d => d.Counter)) { Gateway.Counter };
+            foreach (var device in elements.OfType<ConfigDevice>().Where(d => !clipboardIsCut || used.Contains(d.Counter)))
             {
-                foreach (var device in elements.OfType<ConfigDevice>())
-                {
-                    device.Counter = 0;
-                }
+                device.Counter = 0;
             }
             Place(elements, selected.ElementConfiguration.TreeItemId);
             foreach (var device in elements.OfType<ConfigDevice>().Where(d => d.Counter == 0))
