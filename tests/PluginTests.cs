@@ -93,7 +93,7 @@ public class PluginTests
         using var rig = new Rig(
             network => { if (fault == "OrderCode") network.Element("Gateway").SetAttributeValue("OrderCode", "SWG70-AA9B1"); },
             configuration => { if (fault == "LongTag") configuration.Element("Gateway").Element("DeviceName").Value = "GATEWAY_99"; },
-            start: false);
+            start: false, timeout: fault == "NoGateway" ? 200 : 1000);
         if (fault == "NoGateway") rig.Simulator.Stop();
         rig.Start();
 
@@ -135,7 +135,7 @@ public class PluginTests
     [Fact]
     public void OpcRead_ServesEveryKindOfVariable()
     {
-        using var rig = new Rig();
+        using var rig = new Rig(network => Rig.Device(network, "DEVICE_01").SetAttributeValue("Variables", "64:32:21.5;64:32:19.75;0:39:7.44;65:170:101.3"));
         rig.WaitFor(Device + "Identification.LongTag", OPCQuality.Good);
         rig.WaitFor(Device + "Variables.Variable4.Value", OPCQuality.Good);
         rig.WaitFor(Device + "4Variables.Variable2.Value", OPCQuality.Good);
@@ -144,14 +144,20 @@ public class PluginTests
         Assert.Equal(0L, rig.Read("Gateway.ServerStatus.NotAnsweredRequests").Value);
         Assert.Equal("Beta Sensor Works", rig.Read(Device + "Identification.ManufacturerName").Value);
         Assert.Equal("°C", rig.Read(Device + "PV.UnitString").Value);
+        Assert.Equal(((byte)7, (byte)2, (byte)4, (byte)3), ((byte)rig.Read(Device + "Identification.HARTRevision").Value, (byte)rig.Read(Device + "Identification.DeviceRevision").Value,
+            (byte)rig.Read(Device + "Identification.SoftwareRevision").Value, (byte)rig.Read(Device + "Identification.HardwareRevision").Value));
         Assert.Equal(7.44f, rig.Read(Device + "Dynamic_Variables.LoopCurrent").Value);
+        Assert.Equal(21.5f, rig.Read(Device + "Dynamic_Variables.PV%Range").Value);
+        Assert.Equal(new DateTime(2026, 9, 30).ToString(), rig.Read(Device + "Identification.Date").Value);
         Assert.Equal(21.5f, rig.Read(Device + "Dynamic_Variables.PV.Value").Value);
         Assert.Equal(19.75f, rig.Read(Device + "Dynamic_Variables.SV.Value").Value);
-        Assert.Equal("°F", rig.Read(Device + "Variables.Variable4.UnitString").Value);
+        Assert.Equal("Pa abs", rig.Read(Device + "Variables.Variable4.UnitString").Value);
         Assert.Equal((byte)0xC0, rig.Read(Device + "Variables.Variable1.Status").Value);
         Assert.Equal("mA", rig.Read(Device + "4Variables.Variable3.UnitString").Value);
         Assert.Equal(true, rig.Read(Device + "Status.CriticalPowerFailure").Value);
         Assert.Equal(false, rig.Read(Device + "Status.Failure").Value);
+        Assert.Equal(true, rig.Read(Device + "Status.MoreStatusAvailable").Value);
+        Assert.Equal(false, rig.Read(Device + "Status.ColdStart").Value);
         Assert.Equal("00 00 00 00 00 00 05 00 00", rig.Read(Device + "MoreStatusString").Value);
         Assert.Equal("TANK 4 TEMPERATURE", rig.Read(Device + "Identification.Message").Value);
         Assert.Equal("TT401", rig.Read(Device + "Identification.Tag").Value);
@@ -177,7 +183,7 @@ public class PluginTests
     [Fact]
     public void Timeouts_ResetTheCommunicationAndIdentificationStartsAgain()
     {
-        using var rig = new Rig();
+        using var rig = new Rig(timeout: 200);
         rig.WaitFor(Device + "PV.Value", OPCQuality.Good);
 
         rig.Simulator.Stop();

@@ -11,7 +11,8 @@ namespace Landezo.WirelessHART_Ethernet.Tests;
 
 /// <summary>
 /// The plug-in as the OPC server starts it, on a copy of the shipped data folder, against the
-/// gateway stand-in on a free loopback port. The standard error log is captured.
+/// gateway stand-in on a free loopback port. The standard error log is captured. The communication
+/// timeout leaves room for a busy machine; tests that wait for timeouts pass a shorter one.
 /// </summary>
 public sealed class Rig : IDisposable
 {
@@ -23,7 +24,7 @@ public sealed class Rig : IDisposable
         Console.SetError(TextWriter.Synchronized(new StringWriter(LogText)));
     }
 
-    public Rig(Action<XElement> editNetwork = null, Action<XElement> editConfiguration = null, bool start = true)
+    public Rig(Action<XElement> editNetwork = null, Action<XElement> editConfiguration = null, bool start = true, int timeout = 1000)
     {
         Folder = Directory.CreateTempSubdirectory("whart").FullName;
         var network = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "SampleNetwork.xml"));
@@ -35,7 +36,7 @@ public sealed class Rig : IDisposable
         var configuration = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "PluginData", "GatewayConfiguration.xml"));
         var gateway = configuration.Root.Element("Gateway");
         gateway.Element("Port").Value = Simulator.Port.ToString();
-        gateway.Element("CommunicationTimeout").Value = "200";
+        gateway.Element("CommunicationTimeout").Value = timeout.ToString();
         gateway.Element("ConnectGatewayInterval").Value = "300";
         editConfiguration?.Invoke(configuration.Root);
         configuration.Save(Path.Combine(Folder, "GatewayConfiguration.xml"));

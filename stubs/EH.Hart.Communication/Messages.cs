@@ -59,7 +59,6 @@ namespace EH.Hart.Communication.Protocol.Data
 
     public class DeviceVariable
     {
-        public byte Code { get; set; }
         public byte Classification { get; set; }
         public byte UnitsCode { get; set; }
         public float Value { get; set; }
@@ -68,7 +67,6 @@ namespace EH.Hart.Communication.Protocol.Data
 
     public class DeviceVariableStructure
     {
-        public byte ExtendedDeviceStatus { get; set; }
         public List<DeviceVariable> Variables { get; set; }
     }
 
@@ -130,12 +128,9 @@ namespace EH.Hart.Communication.Protocol.Requests
         public RequestCommand77(List<byte> gatewayAddress, byte card, byte channel, RequestBaseHartPdu embeddedRequest)
             : base(77, gatewayAddress)
         {
-            EmbeddedRequest = embeddedRequest;
             Data = new List<byte> { card, channel, 5 };
             Data.AddRange(embeddedRequest.GetBytes());
         }
-
-        public RequestBaseHartPdu EmbeddedRequest { get; private set; }
     }
 }
 
@@ -272,9 +267,9 @@ namespace EH.Hart.Communication.Protocol.Responses
             var variables = new List<DeviceVariable>();
             for (int i = 1; i + 8 <= d.Count; i += 8)
             {
-                variables.Add(new DeviceVariable { Code = d[i], Classification = d[i + 1], UnitsCode = d[i + 2], Value = HartFrame.ToFloat(d, i + 3), Status = d[i + 7] });
+                variables.Add(new DeviceVariable { Classification = d[i + 1], UnitsCode = d[i + 2], Value = HartFrame.ToFloat(d, i + 3), Status = d[i + 7] });
             }
-            DeviceVariableStructure = new DeviceVariableStructure { ExtendedDeviceStatus = d[0], Variables = variables };
+            DeviceVariableStructure = new DeviceVariableStructure { Variables = variables };
         }
     }
 
@@ -338,7 +333,7 @@ namespace EH.Hart.Communication.Protocol.Responses
             var variables = new List<DeviceVariable>();
             for (int i = 0; i + 6 <= d.Count; i += 6)
             {
-                variables.Add(new DeviceVariable { Code = d[i], UnitsCode = d[i + 1], Value = HartFrame.ToFloat(d, i + 2) });
+                variables.Add(new DeviceVariable { UnitsCode = d[i + 1], Value = HartFrame.ToFloat(d, i + 2) });
             }
             SimpleDeviceVariableStructure = new SimpleDeviceVariableStructure { Variables = variables };
         }

@@ -12,7 +12,7 @@ namespace GatewaySimulator;
 public class SimDevice
 {
     public string LongTag, OrderCode, Message, Tag, Descriptor;
-    public byte Card, Channel, BusAddress, Manufacturer, DeviceType, HartRevision, DeviceRevision, SoftwareRevision, HardwareRevision, MaxDeviceListEntries;
+    public byte Card, Channel, BusAddress, Manufacturer, DeviceType, HartRevision, DeviceRevision, SoftwareRevision, HardwareRevision, MaxDeviceListEntries, DeviceStatus;
     public byte[] DeviceId, ExtendedStatus;
     public DateTime Date;
     public float LoopCurrent, PercentRange;
@@ -34,7 +34,7 @@ public class SimDevice
             LongTag = A("LongTag", ""), OrderCode = A("OrderCode", ""), Message = A("Message", ""), Tag = A("Tag", ""), Descriptor = A("Descriptor", ""),
             Card = B("Card"), Channel = B("Channel"), BusAddress = B("BusAddress"), Manufacturer = B("Manufacturer"), DeviceType = B("DeviceType"),
             HartRevision = B("HartRevision"), DeviceRevision = B("DeviceRevision"), SoftwareRevision = B("SoftwareRevision"),
-            HardwareRevision = B("HardwareRevision"), MaxDeviceListEntries = B("MaxDeviceListEntries"),
+            HardwareRevision = B("HardwareRevision"), MaxDeviceListEntries = B("MaxDeviceListEntries"), DeviceStatus = Convert.ToByte(A("DeviceStatus"), 16),
             DeviceId = Convert.FromHexString(A("DeviceId", "000000")), ExtendedStatus = Convert.FromHexString(A("ExtendedStatus", "000000000000000000")),
             Date = DateTime.Parse(A("Date", "2000-01-01"), CultureInfo.InvariantCulture),
             LoopCurrent = F("LoopCurrent"), PercentRange = F("PercentRange"),
@@ -147,7 +147,7 @@ public class Simulator : IDisposable
             if (data == null) data = DeviceAnswer(Gateway, frame.Command, frame.Data, out code);
             Log($"gateway: command {frame.Command} [{Hex(frame.Data)}] -> response code {code}");
         }
-        return HartFrame.Build(true, Gateway.LongAddress, frame.Command, new List<byte> { code, 0 }.Concat(data));
+        return HartFrame.Build(true, Gateway.LongAddress, frame.Command, new List<byte> { code, Gateway.DeviceStatus }.Concat(data));
     }
 
     private List<byte> GatewayAnswer(byte command, List<byte> request, out byte code)
@@ -216,7 +216,7 @@ public class Simulator : IDisposable
             Log($"{prefix} -> response code {deviceCode}");
             code = 0;
             return new List<byte> { request[0], request[1] }
-                .Concat(HartFrame.Build(true, device.LongAddress, embedded.Command, new List<byte> { deviceCode, 0 }.Concat(data))).ToList();
+                .Concat(HartFrame.Build(true, device.LongAddress, embedded.Command, new List<byte> { deviceCode, device.DeviceStatus }.Concat(data))).ToList();
         }
         Log($"{prefix} -> response code {code}");
         return new List<byte>();

@@ -1,6 +1,5 @@
 // Stand-in for the outside Infralution.Localization.Wpf library: CultureManager switches the UI
-// culture of the application and tells its listeners.
-using System;
+// culture of the application.
 using System.Globalization;
 using System.Threading;
 
@@ -8,8 +7,6 @@ namespace Infralution.Localization.Wpf
 {
     public static class CultureManager
     {
-        public static event EventHandler UICultureChanged;
-
         public static CultureInfo UICulture
         {
             get { return Thread.CurrentThread.CurrentUICulture; }
@@ -17,7 +14,6 @@ namespace Infralution.Localization.Wpf
             {
                 Thread.CurrentThread.CurrentUICulture = value;
                 CultureInfo.DefaultThreadCurrentUICulture = value;
-                UICultureChanged?.Invoke(null, EventArgs.Empty);
             }
         }
     }
