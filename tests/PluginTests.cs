@@ -144,8 +144,10 @@ public class PluginTests
         Assert.Equal(0L, rig.Read("Gateway.ServerStatus.NotAnsweredRequests").Value);
         Assert.Equal("Beta Sensor Works", rig.Read(Device + "Identification.ManufacturerName").Value);
         Assert.Equal("°C", rig.Read(Device + "PV.UnitString").Value);
-        Assert.Equal(((byte)7, (byte)2, (byte)4, (byte)3), ((byte)rig.Read(Device + "Identification.HARTRevision").Value, (byte)rig.Read(Device + "Identification.DeviceRevision").Value,
-            (byte)rig.Read(Device + "Identification.SoftwareRevision").Value, (byte)rig.Read(Device + "Identification.HardwareRevision").Value));
+        Assert.Equal((byte)7, rig.Read(Device + "Identification.HARTRevision").Value);
+        Assert.Equal((byte)2, rig.Read(Device + "Identification.DeviceRevision").Value);
+        Assert.Equal((byte)4, rig.Read(Device + "Identification.SoftwareRevision").Value);
+        Assert.Equal((byte)3, rig.Read(Device + "Identification.HardwareRevision").Value);
         Assert.Equal(7.44f, rig.Read(Device + "Dynamic_Variables.LoopCurrent").Value);
         Assert.Equal(21.5f, rig.Read(Device + "Dynamic_Variables.PV%Range").Value);
         Assert.Equal(new DateTime(2026, 9, 30).ToString(), rig.Read(Device + "Identification.Date").Value);

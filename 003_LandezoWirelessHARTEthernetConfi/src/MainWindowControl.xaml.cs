@@ -335,7 +335,7 @@ namespace Landezo.WirelessHART_Ethernet_Configurator
         private void Paste_Click(object sender, RoutedEventArgs e)
         {
             var elements = clipboardIsCut ? clipboard : ElementsHelper.Clone(clipboard);
-            var used = new HashSet<int>(Gateway.Elements.OfType<ConfigDevice>().Select(d => d.Counter)) { Gateway.Counter };
+            var used = ElementsHelper.UsedCounters(Gateway);
             foreach (var device in elements.OfType<ConfigDevice>().Where(d => !clipboardIsCut || used.Contains(d.Counter)))
             {
                 device.Counter = 0;

@@ -60,11 +60,19 @@ namespace Landezo.WirelessHART_Ethernet_Configurator.Toolbox
         }
 
         /// <summary>
+        /// The counters the gateway and its devices hold.
+        /// </summary>
+        public static HashSet<int> UsedCounters(ConfigGateway gateway)
+        {
+            return new HashSet<int>(gateway.Elements.OfType<ConfigDevice>().Select(d => d.Counter)) { gateway.Counter };
+        }
+
+        /// <summary>
         /// The lowest counter from 1 to 255 that neither the gateway nor a device holds; 0 when all are taken.
         /// </summary>
         public static int FreeCounter(ConfigGateway gateway)
         {
-            var used = new HashSet<int>(gateway.Elements.OfType<ConfigDevice>().Select(d => d.Counter)) { gateway.Counter };
+            var used = UsedCounters(gateway);
             return Enumerable.Range(1, 255).FirstOrDefault(c => !used.Contains(c));
         }
 
