@@ -129,7 +129,9 @@ public class LibraryTests
         manager.NewGatewayConfiguration();
         Assert.Empty(manager.GatewayConfiguration.Gateway.Elements);
         Assert.NotEqual(0, manager.GatewayConfiguration.Gateway.Counter);
+        manager.GatewayConfiguration.Modify = true;
         manager.Save();
+        Assert.False(manager.GatewayConfiguration.Modify);
         manager.Load(Path.Combine(rig.Folder, "missing.xml"));
         Assert.Empty(manager.GatewayConfiguration.Gateway.Elements);
     }
@@ -155,20 +157,23 @@ public class LibraryTests
     }
 
     [Theory]
-    [InlineData("Version=1.0.0\n", "Version=1.0.0\nPatch=2\n", true)]
-    [InlineData("0x26=Acme Process Instruments", "0x26=Acme Process Instrument", false)]
-    public void Catalogue_WithTwoVersionsOrAWrongChecksumGivesNumericNames(string from, string to, bool checksumMatches)
+    [InlineData("Version=1.0.0\n", "Version=1.0.0\nPatch=2\n", null)]
+    [InlineData("0x26=Acme Process Instruments", "0x26=Acme Process Instrument", "00000000000000000000000000000000")]
+    [InlineData("Version=1.0.0\n", "Version=1.0.0\n", "X")]
+    public void Catalogue_WithTwoVersionsOrAWrongChecksumGivesNumericNames(string from, string to, string checksum)
     {
         using var rig = new Rig(start: false);
         var manager = Loaded(rig);
         var file = Path.Combine(rig.Folder, "ehswa70config.ini");
         var text = File.ReadAllText(file);
         var head = text.Substring(0, text.IndexOf("[Checksum]\n") + "[Checksum]\n".Length).Replace(from, to);
-        var sum = checksumMatches ? Convert.ToHexString(MD5.HashData(Encoding.ASCII.GetBytes(head))) : text.Split('\n')[^2];
+        var sum = checksum ?? Convert.ToHexString(MD5.HashData(Encoding.ASCII.GetBytes(head)));
         File.WriteAllText(file, head + sum + "\n");
+        var gateway = manager.Gateway;
 
         manager.Load(rig.Folder);
 
+        Assert.Empty(gateway.Items);
         Assert.Equal("Manufacturer: 0026", manager.ReadManufacturerDescription(0x26));
         manager.ReadDeviceDescriptions(0x1E, 0x51, out _, out var deviceType);
         Assert.Equal("Device Type: 1E51", deviceType);

@@ -150,6 +150,7 @@ public class PluginTests
         Assert.Equal((byte)3, rig.Read(Device + "Identification.HardwareRevision").Value);
         Assert.Equal(7.44f, rig.Read(Device + "Dynamic_Variables.LoopCurrent").Value);
         Assert.Equal(21.5f, rig.Read(Device + "Dynamic_Variables.PV%Range").Value);
+        Assert.Equal("float", rig.Items[Device + "Dynamic_Variables.PV%Range"].DataType.Name);
         Assert.Equal(new DateTime(2026, 9, 30).ToString(), rig.Read(Device + "Identification.Date").Value);
         Assert.Equal(21.5f, rig.Read(Device + "Dynamic_Variables.PV.Value").Value);
         Assert.Equal(19.75f, rig.Read(Device + "Dynamic_Variables.SV.Value").Value);

@@ -62,7 +62,7 @@ namespace Landezo.WirelessHART_Ethernet_Common
             try
             {
                 var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(PlantConfiguration));
-                Stream strm = new FileStream(fileName, FileMode.Open);
+                Stream strm = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 var reader = new XmlTextReader(strm);
                 // With no resolver, external DTDs and entities are not fetched while parsing.
                 reader.XmlResolver = null;

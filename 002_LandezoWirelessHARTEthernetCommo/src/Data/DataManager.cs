@@ -309,6 +309,9 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
         {
             // Serialize data base config
             XmlSerialization.XmlSerializeObject(Path.Combine(CurrentConfigurationFileFolder, CurrentConfigurationFile), gatewayConfiguration);
+
+            //Set configuration Modify
+            GatewayConfiguration.Modify = false;
         }
 
         /// <summary>
@@ -361,7 +364,11 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
             {
                 // The gateway is built here even when a step above throws, using whatever
                 // configuration is held at that moment, and the exception still propagates after
-                // it.
+                // it. The previous gateway is disposed first.
+                if (Gateway != null)
+                {
+                    Gateway.Dispose();
+                }
                 Gateway = new Gateway(gatewayConfiguration, this);
             }
         }
@@ -382,6 +389,10 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
             LoadOpcElementConfig();
             LoadDescriptions();
 
+            if (Gateway != null)
+            {
+                Gateway.Dispose();
+            }
             Gateway = new Gateway(gatewayConfiguration, this);
         }
 

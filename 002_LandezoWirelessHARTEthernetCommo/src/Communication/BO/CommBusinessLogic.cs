@@ -604,11 +604,11 @@ namespace Landezo.WirelessHART_Ethernet_Common.Communication.BO
             var deviceId = (SubDeviceIdentity)device.Data;
 
             ResponseHartPduBase response;
-            // ExecuteTransaction returns true on timeout, so this branch runs when a response did
-            // arrive.
-            var isTimeout = CommunicationComponent.ExecuteTransaction(new RequestBaseHartPdu(131,
+            // ExecuteTransaction returns true when a response arrived, so this branch runs on
+            // timeout.
+            var isResponse = CommunicationComponent.ExecuteTransaction(new RequestBaseHartPdu(131,
                 gatewayId.LongAddress, deviceId.LongAddress), out response);
-            if (!isTimeout)
+            if (!isResponse)
             {
                 Log.Error(this, "FlushDrBuffers: response command 131 timeout.");
             }

@@ -71,9 +71,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Configuration.Descriptions
 			if ((sArray != null) && (sArray.Length > 0))
 			{
 				sLine = sArray[0];
-				// This condition is always true, so an empty first line still goes on to the
-				// comparison below.
-				if ((sLine != null) || (sLine != string.Empty))
+				if ((sLine != null) && (sLine != string.Empty))
 				{
                     buffer = null;
                     bChecksum = null;
@@ -139,17 +137,24 @@ namespace Landezo.WirelessHART_Ethernet_Common.Configuration.Descriptions
                         bChecksum = new MD5CryptoServiceProvider().ComputeHash(buffer, 0, iStart);
 
 						// compare checksums
-						for (i = 0; i < bChecksum.Length; ++i)
+						try
 						{
-							// Each byte is compared with two hex characters at offset 2*i, e.g.
-							// byte 3 with characters 6 and 7; a short or non-hex line throws out
-							// of the constructor.
-							if (bChecksum[i] != Convert.ToByte(sLine.Substring(i + i, _ciHexByteCharLen), _ciHexadecimalBase))
+							for (i = 0; i < bChecksum.Length; ++i)
 							{
-								// validation failed...
-								bSuccess = false;
-								break;
+								// Each byte is compared with two hex characters at offset 2*i, e.g.
+								// byte 3 with characters 6 and 7; a short or non-hex line fails the
+								// validation.
+								if (bChecksum[i] != Convert.ToByte(sLine.Substring(i + i, _ciHexByteCharLen), _ciHexadecimalBase))
+								{
+									// validation failed...
+									bSuccess = false;
+									break;
+								}
 							}
+						}
+						catch
+						{
+							bSuccess = false;
 						}
 					}
 					#endregion

@@ -55,7 +55,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Configuration.OpcElemens
             this.DeviceElements.Add(new OpcElement("Device.PV.Units", OPCAccess.READABLE, new XmlQualifiedName("byte"), (byte)0, 257));
             this.DeviceElements.Add(new OpcElement("Device.PV.UnitString", OPCAccess.READABLE, new XmlQualifiedName("string"), string.Empty, 258));
             this.DeviceElements.Add(new OpcElement("Device.Dynamic_Variables.LoopCurrent", OPCAccess.READABLE, new XmlQualifiedName("float"), 0f, 768));
-            this.DeviceElements.Add(new OpcElement("Device.Dynamic_Variables.PV%Range", OPCAccess.READABLE, new XmlQualifiedName("byte"), (byte)0, 513));
+            this.DeviceElements.Add(new OpcElement("Device.Dynamic_Variables.PV%Range", OPCAccess.READABLE, new XmlQualifiedName("float"), 0f, 513));
             this.DeviceElements.Add(new OpcElement("Device.Dynamic_Variables.PV.Value", OPCAccess.READABLE, new XmlQualifiedName("float"), 0f, 770));
             this.DeviceElements.Add(new OpcElement("Device.Dynamic_Variables.PV.Units", OPCAccess.READABLE, new XmlQualifiedName("byte"), (byte)0, 771));
             this.DeviceElements.Add(new OpcElement("Device.Dynamic_Variables.PV.UnitString", OPCAccess.READABLE, new XmlQualifiedName("string"), string.Empty, 772));
