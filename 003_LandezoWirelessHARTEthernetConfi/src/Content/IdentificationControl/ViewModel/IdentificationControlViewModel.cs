@@ -53,10 +53,8 @@ namespace Landezo.WirelessHART_Ethernet_Configurator.Content.IdentificationContr
                 }
 
                 //if it is a folder hide the long tag configuration
-                if (value.GetType() == typeof(ConfigFolder))
+                if (value != null && value.GetType() == typeof(ConfigFolder))
                 {
-                    // Assigning null after an element has been set throws here, because GetType is
-                    // called on the value.
                     IsLongTagVisible = false; ;
                 }
                 else

@@ -42,6 +42,7 @@ namespace Landezo.WirelessHART_Ethernet_Configurator.Content.VariableControl.Vie
                     this.RaisePropertyChanged("DeviceIdentification");
                     this.RaisePropertyChanged("LongTag");
                     this.RaisePropertyChanged("IsAdapter");
+                    this.RaisePropertyChanged("Cmd0Active");
                     this.RaisePropertyChanged("Cmd1");
                     this.RaisePropertyChanged("Cmd1Active");
                     this.RaisePropertyChanged("Cmd2");
@@ -406,14 +407,13 @@ namespace Landezo.WirelessHART_Ethernet_Configurator.Content.VariableControl.Vie
 
                 for (int i = 0; i < valueString.Length; i++)
                 {
-                    int validate;
-                    // A token that fails to parse, such as the empty token after a trailing ';',
-                    // is skipped. Valid tokens are still added in their original order.
-                    if (int.TryParse(valueString[i].ToString(CultureInfo.InvariantCulture), out validate) && (c.RequestData.Count <= i))
+                    byte validate;
+                    // A token that fails to parse, such as the empty token after a trailing ';' or
+                    // a number outside 0-255, is skipped. Valid tokens are still added in their
+                    // original order.
+                    if (byte.TryParse(valueString[i].ToString(CultureInfo.InvariantCulture), out validate) && (c.RequestData.Count <= i))
                     {
-                        // The parsed int is narrowed to a byte. In an unchecked context, 300
-                        // becomes 44.
-                        c.RequestData.Add((byte)int.Parse(valueString[i].Trim()));
+                        c.RequestData.Add(byte.Parse(valueString[i].Trim()));
                     }
                 }
 

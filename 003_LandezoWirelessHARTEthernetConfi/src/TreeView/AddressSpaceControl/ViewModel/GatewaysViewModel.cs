@@ -84,8 +84,10 @@ public void SetGatewayData (Landezo.WirelessHART_Ethernet_Common.Configuration.G
       if (SelectTreeViewItem(deviceVm.Children, configControlViewModel)) {
         deviceVm.IsExpanded = true;
       }
-      // The gateway item is marked selected whether or not a matching child was found.
-      deviceVm.IsSelected = true;
+      // Without a matching child the gateway item is selected.
+      else {
+        deviceVm.IsSelected = true;
+      }
     }
   }
 }
