@@ -72,16 +72,20 @@ public class PluginTests
         Assert.Equal(Rig.EFail, rig.Data.Write(1, value));
     }
 
-    [Fact]
-    public void GatewayIdentification_MakesTheGatewayIdentityGood()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void GatewayIdentification_MakesTheGatewayIdentityGood(bool answer74)
     {
-        using var rig = new Rig();
+        using var rig = new Rig(start: false);
+        if (!answer74) rig.Simulator.Unanswered.Add(74);
+        rig.Start();
 
         Assert.Equal("Acme Process Instruments", rig.WaitFor("Gateway.Device.Identification.ManufacturerName", OPCQuality.Good).Value);
         Assert.Equal("WirelessHART Ethernet Gateway", rig.Read("Gateway.Device.Identification.DeviceTypeName").Value);
         Assert.Equal("000001", rig.Read("Gateway.Device.Identification.DeviceID").Value);
         Assert.Equal(1, rig.Served("gateway: command 106"));
-        Assert.Equal(1, rig.Served("gateway: command 74"));
+        Assert.Equal(answer74 ? 1 : 0, rig.Served("gateway: command 74"));
     }
 
     [Theory]

@@ -63,6 +63,9 @@ public class Simulator : IDisposable
     public List<SimDevice> Devices { get; }
     public int Port { get; private set; }
 
+    /// <summary>Commands to the gateway itself that get no answer.</summary>
+    public HashSet<byte> Unanswered { get; } = new();
+
     /// <summary>One line for each request served.</summary>
     public List<string> Served { get; } = new();
     public Action<string> Output { get; set; } = Console.WriteLine;
@@ -122,7 +125,7 @@ public class Simulator : IDisposable
         Output?.Invoke(line);
     }
 
-    /// <summary>The response frame to a request frame; null (no answer) when it is not addressed to the gateway.</summary>
+    /// <summary>The response frame to a request frame; null (no answer) when it is not addressed to the gateway or its command is unanswered.</summary>
     private List<byte> AnswerPdu(List<byte> pdu)
     {
         var frame = HartFrame.Parse(pdu);
@@ -131,7 +134,7 @@ public class Simulator : IDisposable
             return null;
         }
         bool toGateway = frame.Address.Count == 1 ? frame.Command == 0 && frame.Address[0] == Gateway.BusAddress : frame.Address.SequenceEqual(Gateway.LongAddress);
-        if (!toGateway)
+        if (!toGateway || Unanswered.Contains(frame.Command))
         {
             return null;
         }
