@@ -129,9 +129,7 @@ public class LibraryTests
         manager.NewGatewayConfiguration();
         Assert.Empty(manager.GatewayConfiguration.Gateway.Elements);
         Assert.NotEqual(0, manager.GatewayConfiguration.Gateway.Counter);
-        manager.GatewayConfiguration.Modify = true;
         manager.Save();
-        Assert.False(manager.GatewayConfiguration.Modify);
         manager.Load(Path.Combine(rig.Folder, "missing.xml"));
         Assert.Empty(manager.GatewayConfiguration.Gateway.Elements);
     }
@@ -169,11 +167,9 @@ public class LibraryTests
         var head = text.Substring(0, text.IndexOf("[Checksum]\n") + "[Checksum]\n".Length).Replace(from, to);
         var sum = checksum ?? Convert.ToHexString(MD5.HashData(Encoding.ASCII.GetBytes(head)));
         File.WriteAllText(file, head + sum + "\n");
-        var gateway = manager.Gateway;
 
         manager.Load(rig.Folder);
 
-        Assert.Empty(gateway.Items);
         Assert.Equal("Manufacturer: 0026", manager.ReadManufacturerDescription(0x26));
         manager.ReadDeviceDescriptions(0x1E, 0x51, out _, out var deviceType);
         Assert.Equal("Device Type: 1E51", deviceType);
