@@ -126,7 +126,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Data
             // back the dead-device timeout.
             if (ConsecutiveBusyResponseCodes == 1)
             {
-                TimeFirstDrBusy = (int)(Environment.TickCount & Int32.MaxValue);
+                TimeFirstDrBusy = Environment.TickCount & Int32.MaxValue;
             }
         }
 

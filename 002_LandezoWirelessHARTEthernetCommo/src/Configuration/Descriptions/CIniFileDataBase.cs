@@ -33,8 +33,8 @@ namespace Landezo.WirelessHART_Ethernet_Common.Configuration.Descriptions
 		/// Manufacturer 255, device 0 holds the 'MIN_VALUE' defaults applied to devices whose
 		/// values are zero.
 		/// </summary>
-		private const uint _cuiManufacturerReserved = (uint) 255;
-		private const uint _cuiMinimumDevice = (uint) 0;
+		private const uint _cuiManufacturerReserved = 255;
+		private const uint _cuiMinimumDevice = 0;
 
 		private string _sVersion;
 		private bool _bInitialized;
@@ -229,7 +229,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Configuration.Descriptions
 								if ((sPart != null) && (sPart != string.Empty) && 
 									(sPart2 != null) && (sPart2 != string.Empty))
 								{
-									uiManufId = (uint) 0;
+									uiManufId = 0;
 									if (CIniFileReader.NbrString2uint(sPart, out uiManufId))
 									{
 										Add(uiManufId, sPart2);
@@ -257,7 +257,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Configuration.Descriptions
 														if ((sPart != null) && (sPart != string.Empty) && 
 															(sPart2 != null) && (sPart2 != string.Empty))
 														{
-															uiDeviceId = (uint) 0;
+															uiDeviceId = 0;
 															if (CIniFileReader.NbrString2uint(sPart, out uiDeviceId))
 															{
 																AddDevice(uiManufId, uiDeviceId, sPart2);
