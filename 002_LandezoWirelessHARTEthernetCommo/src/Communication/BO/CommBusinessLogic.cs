@@ -226,14 +226,14 @@ namespace Landezo.WirelessHART_Ethernet_Common.Communication.BO
         /// <param name="requestData">Parameter used for loggin the timoeout</param>
         /// <param name="response">The HART response</param>
         /// <returns>
-        /// true if timeout occured by the udp transaction or communication abort occured
-        /// false if connection is ok
+        /// true if a response arrived
+        /// false if the udp transaction timed out or the communication was aborted
         /// </returns>
         public bool ExecuteCompleteTransaction(RequestBaseHartPdu request, CommandRequestData requestData, out ResponseHartPduBase response)
         {
             // The mask clears the sign bit so tick values stay in 0..Int32.MaxValue after
             // TickCount wraps negative; every time comparison here uses the same 31-bit space.
-            var now = (int)(Environment.TickCount & Int32.MaxValue);
+            var now = Environment.TickCount & Int32.MaxValue;
 
             if(requestData != null)
             {
@@ -248,7 +248,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Communication.BO
                 Log.Debug(this, string.Format("TransactionRequest: now: {0}, HART message Id: {1}", now, request.MessageId));
             }
 
-            // Returns true on timeout or abort, not on success.
+            // Returns true when a response arrived, false on timeout or abort.
             return CommunicationComponent.ExecuteTransaction(request, out response);
         }
 
@@ -270,11 +270,11 @@ namespace Landezo.WirelessHART_Ethernet_Common.Communication.BO
             // set 240000 ms in the past, so it is sent about 60000 ms later instead of 300000.
             if (request.SamplingInterval <= CheckDeadDeviceTimeout)
             {
-                request.RequestTime = (int)(Environment.TickCount & Int32.MaxValue);
+                request.RequestTime = Environment.TickCount & Int32.MaxValue;
             }
             else
             {
-                request.RequestTime = (int)((Environment.TickCount - (request.SamplingInterval - CheckDeadDeviceTimeout)) & Int32.MaxValue);
+                request.RequestTime = (Environment.TickCount - (request.SamplingInterval - CheckDeadDeviceTimeout)) & Int32.MaxValue;
             }
         }
 
@@ -703,7 +703,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Communication.BO
 
                 // Setting the time one interval back makes the request due at once, so a delayed
                 // request is polled again on the next pass.
-                request.RequestTime = (int)((Environment.TickCount - request.SamplingInterval) & Int32.MaxValue);
+                request.RequestTime = (Environment.TickCount - request.SamplingInterval) & Int32.MaxValue;
             }
             else
             {
