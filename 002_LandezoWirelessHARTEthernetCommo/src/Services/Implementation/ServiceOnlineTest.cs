@@ -44,8 +44,8 @@ namespace Landezo.WirelessHART_Ethernet_Common.Services.Implementation
             }
 
             var start = Environment.TickCount;
-            const int NumOfREadGateways = 10;
-            for (int i = 0; i < NumOfREadGateways; i++)
+            const int NumOfGatewayReads = 10;
+            for (int i = 0; i < NumOfGatewayReads; i++)
             {
                 if (token.IsCancellationRequested)
                 {
@@ -65,7 +65,7 @@ namespace Landezo.WirelessHART_Ethernet_Common.Services.Implementation
             this.CommunicationComponent.Disconnect(out e);
 
             // Integer division by 10, so 37 ms total yields 3.
-            return responseTime/NumOfREadGateways;
+            return responseTime/NumOfGatewayReads;
         }
     }
 }
